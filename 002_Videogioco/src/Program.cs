@@ -36,5 +36,9 @@ namespace Videogioco
     public Vector3 Velocity;
     public bool Active;
 }
+
+        static void Main(string[] args)
+        {
+        }
     }
 }
