@@ -349,12 +349,12 @@ namespace Videogioco
                                 {
                                     enemy.AttackTimer = 2.0f; // Spara un proiettile ogni 2 secondi
                                     // The shot spawns 3 units above the boss base and is aimed
-                                    // from the base, not the spawn point, at 15 units/s.
+                                    // from there at the player, at 15 units/s.
                                     projectiles.Add(new Projectile
                                     {
                                         Active = true,
                                         Position = enemy.Position + new Vector3(0, 3f, 0),
-                                        Velocity = Vector3.Normalize(camera.Position - enemy.Position) * 15f
+                                        Velocity = Vector3.Normalize(camera.Position - (enemy.Position + new Vector3(0, 3f, 0))) * 15f
                                     });
                                 }
                             }
