@@ -10,19 +10,20 @@ namespace Videogioco.Tests
     public class LevelTests
     {
         static readonly System.Type Game = System.Type.GetType("Videogioco.Program, 004_Videogioco");
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Static;
 
-        static object Get(string name) => Game.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        static void Set(string name, object value) => Game.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+        static object Get(string name) => Game.GetField(name, Private).GetValue(null);
+        static void Set(string name, object value) => Game.GetField(name, Private).SetValue(null, value);
         static object Of(object enemy, string field) => enemy.GetType().GetField(field).GetValue(enemy);
 
         static Camera3D Load(int level)
         {
             var args = new object[] { level, new Camera3D() };
-            Game.GetMethod("LoadLevelData", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+            Game.GetMethod("LoadLevelData", Private).Invoke(null, args);
             return (Camera3D)args[1];
         }
 
-        static bool IsWall(float x, float z) => (bool)Game.GetMethod("IsWall", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { x, z });
+        static bool IsWall(float x, float z) => (bool)Game.GetMethod("IsWall", Private).Invoke(null, new object[] { x, z });
 
         [Theory]
         [InlineData(1, "mapCopia", 4, 100f, false, false, 1f, 0.5f, 50f)]
