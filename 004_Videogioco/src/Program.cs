@@ -270,7 +270,9 @@ namespace Videogioco
                         if (IsWall(newX + wallCollisionRadius, oldPos.Z) || IsWall(newX - wallCollisionRadius, oldPos.Z)) newX = oldPos.X;
                         if (IsWall(oldPos.X, newZ + wallCollisionRadius) || IsWall(oldPos.X, newZ - wallCollisionRadius)) newZ = oldPos.Z;
                         // UpdateCamera can change height, so Y is forced back to eye level every
-                        // frame.
+                        // frame. The target moves with the corrected position, so a wall that
+                        // stops the player does not turn the view.
+                        camera.Target += new Vector3(newX, normalEyeHeight, newZ) - camera.Position;
                         camera.Position.X = newX; camera.Position.Z = newZ; camera.Position.Y = normalEyeHeight;
 
                         if (Raylib.IsMouseButtonPressed(MouseButton.Left) && attackTimer <= 0)
