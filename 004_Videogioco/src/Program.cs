@@ -405,11 +405,11 @@ namespace Videogioco
                 if (dynamicTickerX < -1500) dynamicTickerX = screenWidth;
 
                 // SELEZIONE COLORI
-                Color bgSky, cFloor, cWcap, cWside;
-                if (currentLevel == 1) { bgSky = new Color(135, 206, 235, 255); cFloor = new Color(200, 150, 150, 255); cWcap = new Color(255, 200, 200, 255); cWside = new Color(150, 150, 150, 255); }
-                else if (currentLevel == 2) { bgSky = new Color(10, 10, 50, 255); cFloor = new Color(50, 70, 90, 255); cWcap = new Color(40, 60, 80, 255); cWside = new Color(30, 30, 40, 255); }
-                else if (currentLevel == 3) { bgSky = new Color(80, 100, 50, 255); cFloor = new Color(250, 250, 230, 255); cWcap = new Color(210, 190, 100, 255); cWside = new Color(50, 180, 50, 255); }
-                else { bgSky = new Color(5, 5, 5, 255); cFloor = new Color(10, 0, 20, 255); cWcap = new Color(5, 0, 10, 255); cWside = new Color(30, 0, 50, 255); } // TEMA ADE
+                Color bgSky, cWside, cWcap, cFloor;
+                if (currentLevel == 1) { bgSky = new Color(135, 206, 235, 255); cWside = new Color(200, 150, 150, 255); cWcap = new Color(255, 200, 200, 255); cFloor = new Color(150, 150, 150, 255); }
+                else if (currentLevel == 2) { bgSky = new Color(10, 10, 50, 255); cWside = new Color(50, 70, 90, 255); cWcap = new Color(40, 60, 80, 255); cFloor = new Color(30, 30, 40, 255); }
+                else if (currentLevel == 3) { bgSky = new Color(80, 100, 50, 255); cWside = new Color(250, 250, 230, 255); cWcap = new Color(210, 190, 100, 255); cFloor = new Color(50, 180, 50, 255); }
+                else { bgSky = new Color(5, 5, 5, 255); cWside = new Color(10, 0, 20, 255); cWcap = new Color(5, 0, 10, 255); cFloor = new Color(30, 0, 50, 255); } // TEMA ADE
 
                 // The whole 3D scene and the world-anchored health text are drawn into the
                 // offscreen target, so they go through the post shader. The HUD is drawn later and
@@ -425,7 +425,7 @@ namespace Videogioco
                             Vector3 wp = new Vector3(x + 0.5f, 0.5f, z + 0.5f);
                             // Each wall cell is two unit cubes stacked at Y 0.5 and 1.5, making
                             // walls 2 units tall.
-                            Raylib.DrawModel(wallModel, wp, 1.0f, cFloor);
+                            Raylib.DrawModel(wallModel, wp, 1.0f, cWside);
                             Raylib.DrawModel(wallModel, new Vector3(x + 0.5f, 1.5f, z + 0.5f), 1.0f, cWcap);
                         }
                     }
@@ -433,7 +433,7 @@ namespace Videogioco
                 for (int z = 0; z < currentMap.Length; z++)
                 {
                     for (int x = 0; x < currentMap[z].Length; x++)
-                        Raylib.DrawModel(floorModel, new Vector3(x + 0.5f, 0.0f, z + 0.5f), 1.0f, cWside);
+                        Raylib.DrawModel(floorModel, new Vector3(x + 0.5f, 0.0f, z + 0.5f), 1.0f, cFloor);
                 }
 
                 foreach (var e in enemies)
