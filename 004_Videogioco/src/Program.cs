@@ -188,7 +188,7 @@ namespace Videogioco
             float wallCollisionRadius = 0.2f;
 
             // BARRA DESCRITTIVA
-            string[] eposDescriptions = new string[] {
+            string[] episodeDescriptions = new string[] {
                 "SITO ARCHEOLOGICO DI SIBARI: un'area unica al mondo con tre citta' antiche sovrapposte...",
                 "EPISODIO 2 - THURII (444 a.C.) con un rigido piano ortogonale di Ippodamo di Mileto...",
                 "EPISODIO 3 - SYBARIS (720 a.C.). L'opulenza achea sprofondata nelle acque del Crati...",
@@ -539,7 +539,7 @@ namespace Videogioco
 
                 // BARRA LATERALE NUOVI EPISODI
                 Raylib.DrawRectangle(0, screenHeight - 120, screenWidth, 30, new Color(0, 0, 0, 200));
-                Raylib.DrawText(eposDescriptions[textIdx], (int)dynamicTickerX, screenHeight - 114, 20, Color.LightGray);
+                Raylib.DrawText(episodeDescriptions[textIdx], (int)dynamicTickerX, screenHeight - 114, 20, Color.LightGray);
 
                 // OVERLAY MORTE TEMPORANEA
                 if (playerHP <= 0)
