@@ -280,7 +280,7 @@ namespace Videogioco
                             // Cooldowns are 0.4 / 0.8 / 1.2 s for weapons 0 / 1 / 2. The muzzle
                             // flash shows for 0.1 s.
                             muzzleFlashTimer = 0.1f; attackTimer = currentWeapon == 0 ? 0.4f : (currentWeapon == 1 ? 0.8f : 1.2f);
-                            Vector3 v = Vector3.Normalize(camera.Target - camera.Position);
+                            Vector3 viewDir = Vector3.Normalize(camera.Target - camera.Position);
 
                             foreach (var e in enemies)
                             {
@@ -296,7 +296,7 @@ namespace Videogioco
                                 // large boss is easier to hit. There is no break, so one shot
                                 // damages every enemy in the cone within 25 units.
                                 float hitThreshold = e.IsBoss ? 0.90f : 0.95f;
-                                if (Vector3.Dot(v, toEnemyNorm) > hitThreshold && d < 25.0f)
+                                if (Vector3.Dot(viewDir, toEnemyNorm) > hitThreshold && d < 25.0f)
                                 {
                                     float damage = currentWeapon == 0 ? 35 : (currentWeapon == 1 ? 60 : 120);
                                     e.Health -= damage;
