@@ -422,10 +422,9 @@ namespace Videogioco
                     {
                         if (currentMap[z][x] == '#')
                         {
-                            Vector3 wp = new Vector3(x + 0.5f, 0.5f, z + 0.5f);
                             // Each wall cell is two unit cubes stacked at Y 0.5 and 1.5, making
                             // walls 2 units tall.
-                            Raylib.DrawModel(wallModel, wp, 1.0f, cWside);
+                            Raylib.DrawModel(wallModel, new Vector3(x + 0.5f, 0.5f, z + 0.5f), 1.0f, cWside);
                             Raylib.DrawModel(wallModel, new Vector3(x + 0.5f, 1.5f, z + 0.5f), 1.0f, cWcap);
                         }
                     }
