@@ -536,7 +536,7 @@ namespace Videogioco
                 // Positions are truncated to cells, so both markers snap to the grid.
                 Raylib.DrawRectangle(mmX + (int)camera.Position.X * miniGrid, mmY + (int)camera.Position.Z * miniGrid, miniGrid, miniGrid, Color.Red);
 
-                // BARRA LATERALE NUOVI EPISODI
+                // BARRA DESCRITTIVA
                 Raylib.DrawRectangle(0, screenHeight - 120, screenWidth, 30, new Color(0, 0, 0, 200));
                 Raylib.DrawText(episodeDescriptions[textIdx], (int)dynamicTickerX, screenHeight - 114, 20, Color.LightGray);
 
